@@ -248,7 +248,7 @@ namespace FendaVia.Em2s.Events
 			internal set
 			{
 				// Null means unknown; zero is a valid count.
-				Contract.Requires<ArgumentOutOfRangeException>(!value.HasValue || value.Value.CompareTo(0) >= 0);
+				ContractReboot.Requires<ArgumentOutOfRangeException>(!value.HasValue || value.Value.CompareTo(0) >= 0);
 
 				this.occurrencesCount = value;
 			}
@@ -335,7 +335,7 @@ namespace FendaVia.Em2s.Events
 
 			internal set
 			{
-				Contract.Requires<ArgumentOutOfRangeException>(!value.HasValue || value.Value.CompareTo(0) >= 0);
+				ContractReboot.Requires<ArgumentOutOfRangeException>(!value.HasValue || value.Value.CompareTo(0) >= 0);
 
 				this.userCommentsCount = value;
 			}

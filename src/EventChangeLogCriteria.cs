@@ -111,7 +111,7 @@ namespace FendaVia.Em2s.Events
 			set
 			{
 				// Zero or negative limits are rejected; null means no limit.
-				Contract.Requires<ArgumentException>(!value.HasValue || value.Value >= 1);
+				ContractReboot.Requires<ArgumentException>(!value.HasValue || value.Value >= 1);
 
 				this.maxResults = value;
 			}

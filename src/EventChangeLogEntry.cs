@@ -37,7 +37,7 @@ namespace FendaVia.Em2s.Events
 			ValidationHelper.IsNotNull(newValue, nameof(newValue));
 			// Old and new values must share one runtime type, so for example an int cannot be
 			// logged against a double.
-			Contract.Requires<ArgumentException>(oldValue.GetType() == newValue.GetType());
+			ContractReboot.Requires<ArgumentException>(oldValue.GetType() == newValue.GetType());
 		}
 
 		/// <summary>
@@ -59,7 +59,7 @@ namespace FendaVia.Em2s.Events
 			ValidationHelper.IsDefined(source, nameof(source));
 			ValidationHelper.IsNotNull(oldValue, nameof(oldValue));
 			ValidationHelper.IsNotNull(newValue, nameof(newValue));
-			Contract.Requires<ArgumentException>(oldValue.GetType() == newValue.GetType());
+			ContractReboot.Requires<ArgumentException>(oldValue.GetType() == newValue.GetType());
 
 			this.dateTime = dateTime;
 			this.type = type;

@@ -123,10 +123,10 @@ namespace FendaVia.Em2s.Events
 		/// <param name="eventToMerge">The event that will disappear once merged.</param>
 		public void RegisterEventToMerge(Event @event, Event eventToMerge)
 		{
-			Contract.Requires<ArgumentException>(@event.Occurrences.All(occurrence => occurrence != null));
+			ContractReboot.Requires<ArgumentException>(@event.Occurrences.All(occurrence => occurrence != null));
 			// The merged event must have no occurrences left, so they must be moved to the master
 			// first.
-			Contract.Requires<ArgumentException>(eventToMerge.Occurrences.Count == 0);
+			ContractReboot.Requires<ArgumentException>(eventToMerge.Occurrences.Count == 0);
 			ValidationHelper.IsNotNull(@event, nameof(@event));
 			ValidationHelper.IsNotNull(eventToMerge, nameof(eventToMerge));
 

@@ -34,7 +34,7 @@ namespace FendaVia.Em2s.Events
             ValidationHelper.IsNotNull(eventFactory, "eventFactory");
             ValidationHelper.AllItemsAreNotNull(eventDataList, "eventDataList");
             ValidationHelper.AllItemsAreNotNull(oldEvents, "oldEvents");
-            Contract.Requires<ArgumentException>(eventDataList.IsOrdered(eventData => eventData.Time));
+            ContractReboot.Requires<ArgumentException>(eventDataList.IsOrdered(eventData => eventData.Time));
 
             // Only data inside [StartTime, EndTime] drives the walk, but the quantification later
             // reads from the full list so that occurrences extending past the window still see all
@@ -522,7 +522,7 @@ namespace FendaVia.Em2s.Events
 
             public void MergeEvent(Event @event, DateTime time)
             {
-                Contract.Requires<ArgumentException>(Contract.ForAll(@event.Occurrences, occurrence => occurrence != null));
+                ContractReboot.Requires<ArgumentException>(Contract.ForAll(@event.Occurrences, occurrence => occurrence != null));
 
                 ValidationHelper.IsNotNull(@event, "event");
                 ValidationHelper.IsUtcDateTime(time, "time");

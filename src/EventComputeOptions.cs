@@ -31,7 +31,7 @@ namespace FendaVia.Em2s.Events
             ValidationHelper.HasNoMillisecond(startTime, "startTime");
             ValidationHelper.IsUtcDateTime(endTime, "endTime");
             ValidationHelper.HasNoMillisecond(endTime, "endTime");
-            Contract.Requires<ArgumentOutOfRangeException>(startTime <= endTime);
+            ContractReboot.Requires<ArgumentOutOfRangeException>(startTime <= endTime);
             ValidationHelper.IsNotNull(sources, "sources");
 
             this.startTime = startTime;
@@ -154,7 +154,7 @@ namespace FendaVia.Em2s.Events
             set
             {
                 // null means no explicit limit. Any set value must be at least 1.
-                Contract.Requires<ArgumentOutOfRangeException>(!value.HasValue ||
+                ContractReboot.Requires<ArgumentOutOfRangeException>(!value.HasValue ||
                                                                value.Value > 0);
                 CheckObjectState();
                 maxDegreeOfParallelism = value;

@@ -1,8 +1,6 @@
 namespace FendaVia.Em2s.Events
 {
     using System;
-    using FendaVia.Em2s.Core.Common;
-    using FendaVia.Em2s.Logging;
 
     /// <summary>
     /// Informations about an event that occured.

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using FendaVia.Em2s.ComponentModel;
-using FendaVia.Em2s.Events.ComponentModel;
 using FendaVia.Em2s.Execution;
 using FendaVia.Em2s.Model;
 using FendaVia.Em2s.Planification;
@@ -688,7 +687,7 @@ namespace FendaVia.Em2s.Events
                     intervalTimeSequenceCreationOptions.IncludeStartIntervalOverlapped = true;
                     foreach (var interval in IntervalTimeHelper.CreateSequence(intervalTimeSequenceCreationOptions))
                     {
-                        var context = new EventDataGenerationContext(this.application, info, new EventDataGenerationContextSource(source, interval.Start, interval.End));
+                        var context = new EventDataGenerationContext(this.application, info, new[] { new EventDataGenerationContextSource(source, interval.Start, interval.End) });
 
                         var contextEventData = generator.Generate(context);
 
@@ -1077,7 +1076,7 @@ namespace FendaVia.Em2s.Events
                 {
                     ValidationHelper.IsNotNull(context, nameof(context));
 
-                    return new GeneratedEventData( new GeneratedEventDataSource(context.Sources[0].Definition, context.Sources[0].Entity, this.method(context.Sources[0])));
+                    return new GeneratedEventData(new[] { new GeneratedEventDataSource(context.Sources[0].Definition, context.Sources[0].Entity, this.method(context.Sources[0])) });
                 }
 
                 #endregion
@@ -1101,7 +1100,7 @@ namespace FendaVia.Em2s.Events
                 {
                     ValidationHelper.IsNotNull(context, nameof(context));
 
-                    return new GeneratedEventData(new GeneratedEventDataSource(context.Sources[0].Definition, context.Sources[0].Entity, this.method(context.Sources[0]).AsEnumerable()));
+                    return new GeneratedEventData(new[] { new GeneratedEventDataSource(context.Sources[0].Definition, context.Sources[0].Entity, new[] { this.method(context.Sources[0]) }) });
                 }
 
                 #endregion

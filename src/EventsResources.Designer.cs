@@ -258,7 +258,7 @@ namespace FendaVia.Em2s.Events {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to No event data found between {0} and {1} for the event definition {2}.
+        ///   Looks up a localized string similar to No event data found for the event definition {0} on entity {1}.
         /// </summary>
         internal static string NoEventDataFoundForEventDefinition {
             get {

@@ -147,7 +147,7 @@ namespace FendaVia.Em2s.Events {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Failed computation for event generator {0} on entity {1} @ {2}.
+        ///   Looks up a localized string similar to Failed computation for event generator {0}.
         /// </summary>
         internal static string GeneratorComputationFailed {
             get {
@@ -156,7 +156,7 @@ namespace FendaVia.Em2s.Events {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Computed successfully event generator {0} on entity {1} @ {2}, {3} events.
+        ///   Looks up a localized string similar to Computed successfully event generator {0}.
         /// </summary>
         internal static string GeneratorComputationSucceeded {
             get {
@@ -228,7 +228,7 @@ namespace FendaVia.Em2s.Events {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Computing {0}. Start time: {1}. End time: {2}.
+        ///   Looks up a localized string similar to Computing. Start time: {0}. End time: {1}.
         /// </summary>
         internal static string StartingEventsComputation {
             get {

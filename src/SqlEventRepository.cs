@@ -10,6 +10,7 @@ namespace FendaVia.Em2s.Events {
     using System.Text;
     using Microsoft.Data.SqlClient;
     using Microsoft.Extensions.Configuration;
+    using Microsoft.EntityFrameworkCore;
     using FendaVia.Em2s.Data;
     using FendaVia.Em2s.Data.Sql;
     using FendaVia.Em2s.Execution;

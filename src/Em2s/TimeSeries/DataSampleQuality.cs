@@ -1,0 +1,17 @@
+namespace FendaVia.Em2s.TimeSeries
+{
+    /// <summary>
+    /// The quality of a data sample.
+    /// </summary>
+    public enum DataSampleQuality
+    {
+        /// <summary>A valid value.</summary>
+        Ok,
+
+        /// <summary>A value known to be wrong.</summary>
+        Bad,
+
+        /// <summary>No value is known.</summary>
+        Missing
+    }
+}
