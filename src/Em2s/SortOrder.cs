@@ -1,18 +1,19 @@
 namespace FendaVia.Em2s
 {
     /// <summary>
-    /// Provides the sort orders; <see cref="Descending"/> is the default (zero) value.
+    /// Provides the sort orders; <see cref="Ascending"/> is the default (zero) value, which
+    /// EventManager relies on when it reads a source's stored events oldest first.
     /// </summary>
     public enum SortOrder
     {
         /// <summary>
-        /// Descending order.
-        /// </summary>
-        Descending = 0,
-
-        /// <summary>
         /// Ascending order.
         /// </summary>
-        Ascending = 1
+        Ascending = 0,
+
+        /// <summary>
+        /// Descending order.
+        /// </summary>
+        Descending = 1
     }
 }
