@@ -24,6 +24,7 @@ namespace FendaVia.Em2s.Events
 		public EventChangeLogCriteria()
 		{
 			this.types = new Collection<EventChangeLogEntryType>();
+			this.sortOrder = SortOrder.Descending;
 		}
 
 		/// <summary>
