@@ -8,9 +8,6 @@ namespace FendaVia.Em2s.TimeSeries
         /// <summary>A valid value.</summary>
         Ok,
 
-        /// <summary>A value known to be wrong.</summary>
-        Bad,
-
         /// <summary>No value is known.</summary>
         Missing
     }
