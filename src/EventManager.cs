@@ -301,6 +301,8 @@ namespace FendaVia.Em2s.Events
                 level1IndentedProgress.Report(EventsUIResources.InitializingEventsSources);
 
                 decimal totalProgressValue = 0.0m;
+                // The stages run in parallel, and adding to a decimal is not atomic.
+                var progressSync = new object();
 
                 var parallelOptions = new ParallelOptions();
                 // With ParallelOptions, -1 means no limit on concurrency.
@@ -318,7 +320,8 @@ namespace FendaVia.Em2s.Events
                             {
                                 try
                                 {
-                                    totalProgressValue += progressValueStep;
+                                    lock (progressSync)
+                                        totalProgressValue += progressValueStep;
                                     level1IndentedProgress.Report(totalProgressValue);
 
                                     // Loads the stored events of this source into its
@@ -362,7 +365,8 @@ namespace FendaVia.Em2s.Events
                                                         // generator groups add to it at once.
                                                         sourcesContextEventData.Add(element, eventData.Get(element.Definition, element.Entity));
 
-                                                        totalProgressValue += progressValueStep;
+                                                        lock (progressSync)
+                                                            totalProgressValue += progressValueStep;
                                                         level2IndentedProgress.Report(totalProgressValue, StringHelper.FormatCurrentCulture(EventsUIResources.GeneratorComputationSucceeded, element.ToString()));
                                                     }
 
@@ -376,7 +380,8 @@ namespace FendaVia.Em2s.Events
                                                     foreach (var element in generator)
                                                     {
                                                         faultedSources.Add(new EventDataGeneratorFaultedSource(element.Source, ex));
-                                                        totalProgressValue += progressValueStep;
+                                                        lock (progressSync)
+                                                            totalProgressValue += progressValueStep;
                                                         level2IndentedProgress.Report(totalProgressValue, StringHelper.FormatCurrentCulture(EventsUIResources.GeneratorComputationFailed, element.ToString()));
                                                     }
 
@@ -404,7 +409,8 @@ namespace FendaVia.Em2s.Events
                             {
                                 try
                                 {
-                                    totalProgressValue += progressValueStep;
+                                    lock (progressSync)
+                                        totalProgressValue += progressValueStep;
                                     level1IndentedProgress.Report(totalProgressValue);
 
                                     var factory = new EventFactory(sourceContext, this.timeService, this.statusWorkflowFactory);
@@ -950,11 +956,12 @@ namespace FendaVia.Em2s.Events
                             var changeLog = new EventChangeLogEntry(this.timeService.GetCurrentUtcTimeInSeconds(), EventChangeLogEntryType.Quantification, EventSource.System, eventToSave.OldQuantification, eventToSave.Event.Quantification);
                             repository.Object.LogChange(eventToSave.Event, changeLog);
                         }
-
-                        // Persists the source's LastComputeTime once per saved event, inside the
-                        // same transaction.
-                        repository.Object.SaveDataGeneratorConfiguration(source.Source, new EventDataGeneratorConfigurationInfo(source.Source.Configuration.LastComputeTime));
                     }
+
+                    // Persists the source's LastComputeTime once, even when no event is saved,
+                    // inside the same transaction.
+                    if (source.Source.Configuration.LastComputeTime.HasValue)
+                        repository.Object.SaveDataGeneratorConfiguration(source.Source, new EventDataGeneratorConfigurationInfo(source.Source.Configuration.LastComputeTime));
 
                     repository.Object.SaveChanges();
                 }

@@ -78,7 +78,7 @@ namespace FendaVia.Em2s.Events
         /// <summary>
         /// Each value is weighted by the seconds until the next sample, and the last sample gets no
         /// weight. For example, 10 at 0 s, 20 at 10 s and 30 at 30 s give (10·10 + 20·20) / 30 ≈
-        /// 16.67.
+        /// 16.67. Empty samples are skipped.
         /// </summary>
         private static double ComputeWeightedMean(IEnumerable<EventData> data)
         {
@@ -88,7 +88,7 @@ namespace FendaVia.Em2s.Events
             double timeSpan;
             EventData lastItem = null;
 
-            foreach (var item in data)
+            foreach (var item in data.Where(item => item.IsEmpty == false))
             {
                 if (lastItem != null)
                 {

@@ -33,6 +33,7 @@ namespace FendaVia.Em2s.Events.Tests
             Assert.Equal(17.5, StandardEventQuantificationMethods.WeightedMean.Compute(occurrences));
             Assert.Equal(100, StandardEventQuantificationMethods.Max.Compute(occurrences));
             Assert.Equal(50.0 / 3, StandardEventOccurrenceQuantificationMethods.WeightedMean.Compute(data), 10);
+            Assert.Equal(50.0 / 3, StandardEventOccurrenceQuantificationMethods.WeightedMean.Compute(data.Append(EventData.CreateEmpty(TestHost.At(1)))), 10);
             Assert.Equal(20, StandardEventOccurrenceQuantificationMethods.Average.Compute(data.Append(EventData.CreateEmpty(TestHost.At(1)))));
             Assert.Equal(EventSeverity.Critical, StandardOccurrenceSeverityMethods.Default.Compute(data));
             Assert.Equal(EventSeverity.Warning, StandardOccurrenceSeverityMethods.Default.Compute(data.Take(1)));
