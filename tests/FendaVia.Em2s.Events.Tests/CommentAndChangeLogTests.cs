@@ -1,7 +1,7 @@
 namespace FendaVia.Em2s.Events.Tests
 {
     /// <summary>
-    /// Jobs 8 and 9: user comments and the change log (and its obsolete history view), on events
+    /// User comments and the change log (and its obsolete history view), on events
     /// that Compute produced (each with its system "Event added" comment, at hour 24) and Find
     /// returned. The helpers EventsRun and TestClock are in StatusWorkflowTests.cs.
     /// </summary>
@@ -49,7 +49,7 @@ namespace FendaVia.Em2s.Events.Tests
             Assert.Equal(new[] { EventChangeLogEntryType.UserComment, EventChangeLogEntryType.Status, EventChangeLogEntryType.UserComment }, log.Select(e => e.Type));
             Assert.Equal(3, log.TotalCount);
 
-#pragma warning disable CS0618 // the obsolete history view is part of job 9
+#pragma warning disable CS0618 // the obsolete history view is still part of the public surface
             var history = run.Manager.GetHistory(@event, new EventHistoryCriteria { StartResults = 1, MaxResults = 1 });
             var newest = run.Manager.GetHistory(@event, new EventHistoryCriteria()).First();
 #pragma warning restore CS0618

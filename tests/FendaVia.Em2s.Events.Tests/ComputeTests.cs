@@ -3,7 +3,7 @@ using static FendaVia.Em2s.Events.Tests.TestHost;
 namespace FendaVia.Em2s.Events.Tests
 {
     /// <summary>
-    /// Jobs 2 and 3: starting the manager and computing events, then the rules of Compute.
+    /// Starting the manager and computing events, then the rules of Compute.
     /// </summary>
     public class ComputeTests
     {

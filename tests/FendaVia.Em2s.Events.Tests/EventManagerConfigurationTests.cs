@@ -6,7 +6,7 @@ using static FendaVia.Em2s.Events.Tests.TestHost;
 namespace FendaVia.Em2s.Events.Tests
 {
     /// <summary>
-    /// Job 12: the manager's configuration, and the rules of the configuration and of the compute options.
+    /// The manager's configuration, and the rules of the configuration and of the compute options.
     /// </summary>
     public class EventManagerConfigurationTests
     {

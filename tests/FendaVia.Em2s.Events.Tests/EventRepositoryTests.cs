@@ -1,7 +1,7 @@
 namespace FendaVia.Em2s.Events.Tests
 {
     /// <summary>
-    /// Jobs 4 and 5 through EventManager, then the rules of SqlEventRepository as EventManager uses it.
+    /// Finding events and their overlaps through EventManager, then the rules of SqlEventRepository as EventManager uses it.
     /// </summary>
     public class EventRepositoryTests
     {
@@ -11,10 +11,10 @@ namespace FendaVia.Em2s.Events.Tests
         private static readonly EventDefinition Z = TestHost.Define("Repository Z");
 
         [Fact]
-        public void Job4_FindsComputedEventsByEveryCriterionPagedAndSortedAndGetsOne()
+        public void FindsComputedEventsByEveryCriterionPagedAndSortedAndGetsOne()
         {
-            var x = TestHost.Define("Job4 B");
-            var y = TestHost.Define("Job4 A");
+            var x = TestHost.Define("Repository B");
+            var y = TestHost.Define("Repository A");
             var a = new Meter("A").With(50, 150, 150, 50, 50, 150, 50);
             var b = new Meter("B").With(150, 150, 50);
             var c = new Meter("C").With(50, 50, 50, 150, 50);
@@ -49,7 +49,7 @@ namespace FendaVia.Em2s.Events.Tests
         }
 
         [Fact]
-        public void Job5_FindsComputedEventsOverlappingOnTheSamePeriodOfAnotherYear()
+        public void FindsComputedEventsOverlappingOnTheSamePeriodOfAnotherYear()
         {
             var a = new Meter("A").With(50, 150, 150, 150, 50);
             var b = new Meter("B");

@@ -1,7 +1,7 @@
 namespace FendaVia.Em2s.Events.Tests
 {
     /// <summary>
-    /// Job 11: save and find status change reason groups (manager, repository, EventManager and
+    /// Saving and finding status change reason groups (manager, repository, EventManager and
     /// its extension methods).
     /// </summary>
     public class StatusChangeReasonTests

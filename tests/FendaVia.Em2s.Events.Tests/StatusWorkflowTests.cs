@@ -3,7 +3,7 @@ using FendaVia.Em2s.Planification;
 namespace FendaVia.Em2s.Events.Tests
 {
     /// <summary>
-    /// Jobs 6, 7 and 10: status changes, the status change reason and the workflow definition, on
+    /// Status changes, the status change reason and the workflow definition, on
     /// events that Compute produced and Find returned.
     /// </summary>
     public class StatusWorkflowTests
@@ -49,7 +49,7 @@ namespace FendaVia.Em2s.Events.Tests
 
             Assert.Same(TestHost.Workflow, run.Manager.GetEventStatusWorkflowDefinition(run.Definition));
             Assert.Same(TestHost.Workflow, run.Manager.GetEventStatusWorkflowDefinition(null));
-#pragma warning disable CS0618 // the obsolete extension is part of job 10
+#pragma warning disable CS0618 // the obsolete extension is still part of the public surface
             Assert.Same(TestHost.Workflow, ((IEventManager)run.Manager).GetEventStatusWorkflowDefinition());
 #pragma warning restore CS0618
         }
