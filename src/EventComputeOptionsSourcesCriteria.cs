@@ -27,13 +27,13 @@ namespace FendaVia.Em2s.Events
             ValidationHelper.IsNotNull(configuration, "configuration");
 
             // Lazy query, evaluated again by Any and by the message loop.
-            var toManages = sources.Where(source => !configuration.Sources.Contains(source.Source));
-            if (toManages.Any())
+            var unconfiguredSources = sources.Where(source => !configuration.Sources.Contains(source.Source));
+            if (unconfiguredSources.Any())
             {
                 // A single exception names all the unconfigured sources, one per line.
                 var sb = new StringBuilder(EventsResources.EventDataGeneratorSourceIsNotConfigured);
 
-                toManages.ForEach(cs => sb.AppendLine(StringHelper.FormatCurrentCulture("- {0}", cs.Source)));
+                unconfiguredSources.ForEach(cs => sb.AppendLine(StringHelper.FormatCurrentCulture("- {0}", cs.Source)));
 
                 throw new InvalidOperationException(sb.ToString());
             }

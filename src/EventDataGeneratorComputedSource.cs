@@ -125,7 +125,7 @@ namespace FendaVia.Em2s.Events
         public override string ToString()
         {
             // Uses the current culture, so the printed times follow the culture's date format.
-            return StringHelper.FormatCurrentCulture("{0}: {1} => {2}", new object[] { Source.Name, StartTime, EndTime });
+            return StringHelper.FormatCurrentCulture("{0}: {1} => {2}", Source.Name, StartTime, EndTime);
         }
     }
 }

@@ -75,9 +75,7 @@ namespace FendaVia.Em2s.Events
             ValidationHelper.IsNotNull(definition, "definition");
 
             var criteria = new EventStatusChangeReasonGroupCriteria();
-            // The definition id is narrowed to Int32 for the criteria; a value out of Int32 range
-            // does not map to the intended group.
-            criteria.GroupId = (Int32)definition.Id;
+            criteria.GroupId = definition.Id;
             return manager.FindStatusChangeReasonGroups(criteria).SingleOrDefault();
         }
 

@@ -215,7 +215,7 @@ namespace FendaVia.Em2s.Events
             // With no types selected, every change-log type is returned.
             if (query.ChangeLogCriteria.Types.Any())
             {
-                builder.AddCriteria("EventChangeLog", "Type", string.Empty, (IList<EventChangeLogEntryType>)query.ChangeLogCriteria.Types, DbType.Byte);
+                builder.AddCriteria("EventChangeLog", "Type", string.Empty, query.ChangeLogCriteria.Types, DbType.Byte);
             }
 
 
